@@ -12,7 +12,7 @@ class Program
         try
         {
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string installDir = Path.Combine(localAppData, @"Garrovik\CynoMex\App");
+            string installDir = Path.GetFullPath(Path.Combine(localAppData, @"Garrovik\CynoMex\App"));
             string zipPath = Path.Combine(Path.GetTempPath(), "BrividorInstall_" + Guid.NewGuid().ToString("N") + ".zip");
 
             // 1. Extrair o zip embutido como recurso desta propria aplicacao
